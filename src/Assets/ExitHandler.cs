@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class ExitHandler : MonoBehaviour
+{
+    /*退出程序*/
+    public void Exit()
+    {
+        Application.Quit();
+    }
+}
