@@ -97,6 +97,7 @@ public class MqttController : MonoBehaviour
         {
             //将订阅信息转化为字符串
             text = System.Text.Encoding.UTF8.GetString(payload);
+            script.Get_home();//收到home时使孪生体复位
             Debug.Log("Time:" + DateTime.Now.ToString());
             Debug.Log("Topic:" + topic);//将订阅的话题打印出来
             Debug.Log(text);//将数据信息打印出来
