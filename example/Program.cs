@@ -21,7 +21,6 @@ public static class Program
                 continue;
             }
             string rest = words.Length > 1 ? words[1] : "";
-            string[] numbers = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (scene.fields.TryGetValue(words[0], out var field))
             {
                 field.text = rest;
@@ -36,6 +35,7 @@ public static class Program
             }
             else if (words[0] == "drag")
             {
+                string[] numbers = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 Input.SetMouseButton(1, true);
                 Input.SetAxis("Mouse X", float.Parse(numbers[0]));
                 Input.SetAxis("Mouse Y", float.Parse(numbers[1]));

@@ -159,7 +159,7 @@ public class JobTests
         {
             Assert.True(arm.PublishMessage(new MqttApplicationMessage { Topic = topic, Payload = System.Text.Encoding.UTF8.GetBytes(message) }).IsSuccess);
             WaitFor(() => mqtt.text == message);
-            Thread.Sleep(200);
+            Thread.Sleep(200);//the handler goes on after it sets text
             Assert.Equal(message != "p(1,2);", input.isPosition);
         }
         Frames(1500);
