@@ -19,6 +19,13 @@ public class JobTests
 
     float Joint(int i) => input.joint[i].spring.targetPosition;
 
+    void AssertArmAt(double joint0, double joint1, double baseAngle)
+    {
+        Assert.Equal(joint0, Joint(0), 0.01);
+        Assert.Equal(joint1, Joint(1), 0.01);
+        Assert.Equal(baseAngle, Base, 0.01);
+    }
+
     void Type(string field, string text) => scene.fields[field].text = text;
 
     void Point(string x, string y, string z)
@@ -66,14 +73,12 @@ public class JobTests
         input.OnstartSetposition();
         float joint0 = Joint(0), joint1 = Joint(1);
         Frames(100);
-        Assert.Equal((joint0, joint1, 0f), (Joint(0), Joint(1), Base));
+        AssertArmAt(joint0, joint1, 0);
 
         Type("my_InputField_Z", "30");
         input.OnstartSetposition();
         Frames(1000);
-        Assert.Equal(joint0 + 10, Joint(0), 0.01);
-        Assert.Equal(joint1 + 5, Joint(1), 0.01);
-        Assert.Equal(330, Base, 0.01);
+        AssertArmAt(joint0 + 10, joint1 + 5, 330);
     }
 
     [Fact]
@@ -99,15 +104,13 @@ public class JobTests
         Assert.Equal(outOfRange, input.round_Text.text);
         float joint0 = Joint(0), joint1 = Joint(1);
         Frames(100);
-        Assert.Equal((joint0, joint1, 0f), (Joint(0), Joint(1), Base));
+        AssertArmAt(joint0, joint1, 0);
 
         Point("100", "80", "20");
         input.OnToPosition();
         Assert.Equal("", input.round_Text.text);
         Frames(1500);
-        Assert.Equal(joint0 + 41.603, Joint(0), 0.01);
-        Assert.Equal(joint1 + 44.204, Joint(1), 0.01);
-        Assert.Equal(11.31, Base, 0.01);
+        AssertArmAt(joint0 + 41.603, joint1 + 44.204, 11.31);
     }
 
     [Fact]
@@ -163,9 +166,7 @@ public class JobTests
             Assert.Equal(message != "p(1,2);", input.isPosition);
         }
         Frames(1500);
-        Assert.Equal(-27 + 41.603, Joint(0), 0.01);
-        Assert.Equal(-14 + 44.204, Joint(1), 0.01);
-        Assert.Equal(11.31, Base, 0.01);
+        AssertArmAt(-27 + 41.603, -14 + 44.204, 11.31);
     }
 
     [Fact]
