@@ -198,7 +198,8 @@ public class JobTests
     public void DragOrbitsTheCameraAndScrollChangesItsDistance()
     {
         Transform camera = scene.cameraMove.transform;
-        float distance = (camera.position - scene.cameraMove.my_target.transform.position).magnitude;
+        Vector3 target = scene.cameraMove.my_target.transform.position;
+        float distance = (camera.position - target).magnitude;
         Input.SetMouseButton(1, true);
         Input.SetAxis("Mouse X", 10);
         PlayerLoop.Frame();
@@ -208,7 +209,7 @@ public class JobTests
 
         Input.SetAxis("Mouse ScrollWheel", 5);
         PlayerLoop.Frame();
-        Assert.Equal(distance - 10, camera.position.magnitude, 0.01);
+        Assert.Equal(distance - 10, (camera.position - target).magnitude, 0.01);
     }
 
     [Fact]
