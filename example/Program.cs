@@ -27,7 +27,8 @@ public static class Program
             }
             else if (words[0] == "wait")
             {
-                for (float t = 0; t < float.Parse(rest); t += Time.fixedDeltaTime)
+                float seconds = float.Parse(rest);
+                for (float t = 0; t < seconds; t += Time.fixedDeltaTime)
                 {
                     PlayerLoop.Frame();
                     Thread.Sleep(TimeSpan.FromSeconds(Time.fixedDeltaTime));
