@@ -187,11 +187,10 @@ public class JobTests
         Point("100", "80", "20");
         input.OnToPosition();
         Frames(1500);
-        float joint0 = Joint(0), joint1 = Joint(1);
         mqtt.home();
         WaitFor(() => input.isReset);
-        Frames(100);
-        Assert.True(Joint(0) < joint0 && Joint(1) < joint1);
+        Frames(1500);
+        AssertArmAt(-27, -14, 0);
     }
 
     [Fact]

@@ -298,6 +298,7 @@ public class InputControl : MonoBehaviour
         if (mqtt_message.text == "home")
         {
             isReset = true;
+            OnReset();//与复位按钮相同，停止点位运动，否则两者互相牵制
         }
     }
     /*判断输入点是否在运动范围内*/
