@@ -111,6 +111,15 @@ public class JobTests
         Assert.Equal("", input.round_Text.text);
         Frames(1500);
         AssertArmAt(joint0 + 41.603, joint1 + 44.204, 11.31);
+
+        //a new point before the last move has settled: the arm still lands on it
+        Point("120", "0", "0");
+        input.OnToPosition();
+        Frames(100);
+        Point("100", "80", "20");
+        input.OnToPosition();
+        Frames(1500);
+        AssertArmAt(joint0 + 41.603, joint1 + 44.204, 11.31);
     }
 
     [Fact]

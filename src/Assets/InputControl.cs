@@ -204,9 +204,12 @@ public class InputControl : MonoBehaviour
             if (inbounds == 1)
             {
                 /*储存上一次点位运动电机的参数*/
-                x_temp_position = jointspring[0].targetPosition;
-                y_temp_position = jointspring[1].targetPosition;
-                z_temp_position = my_BaseAngle.transform.rotation;
+                if (isPosition == false)
+                {
+                    x_temp_position = jointspring[0].targetPosition;
+                    y_temp_position = jointspring[1].targetPosition;
+                    z_temp_position = my_BaseAngle.transform.rotation;
+                }
                 CalculateFromPosition();
                 /*为了方便计算，上一次成功运动到达的相应点的坐标值为指定的坐标计算做准备*/
                 Invoke("Second", 0.1f);//0.1秒后替换以上两个参数接口
@@ -228,6 +231,11 @@ public class InputControl : MonoBehaviour
         base_date_x0_position = base_date_x_position;
         base_date_y0_position = base_date_y_position;
         base_date_z0_position = base_date_z_position;
+        //旧坐标替换后，电机的目标值作为下一次点位运动的参数
+        x_temp_position += Convert.ToSingle(x_difference);
+        y_temp_position += Convert.ToSingle(y_difference);
+        z_temp_position = Quaternion.Euler(new Vector3(0, Convert.ToSingle(z_direction * 180 / Math.PI), 0)) * z_temp_position;
+        x_difference = y_difference = z_direction = 0;
         Debug.Log("已调用替换");
     }
 
@@ -278,9 +286,12 @@ public class InputControl : MonoBehaviour
         {
             Debug.Log("该点不在运动范围内");
         }
-        x_temp_position = jointspring[0].targetPosition;
-        y_temp_position = jointspring[1].targetPosition;
-        z_temp_position = zz;
+        if (isPosition == false)//点位运动中沿用上一次点位运动的参数，由Second补给
+        {
+            x_temp_position = jointspring[0].targetPosition;
+            y_temp_position = jointspring[1].targetPosition;
+            z_temp_position = zz;
+        }
         Debug.Log(z_temp_position);
         Debug.Log(x_temp_position);
         Debug.Log(base_date_x_position);
