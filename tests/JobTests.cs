@@ -167,15 +167,26 @@ public class JobTests
         string topic = Connect();
         MqttClient arm = new MqttClient(new MqttConnectionOptions { ClientId = Guid.NewGuid().ToString(), IpAddress = "127.0.0.1" });
         Assert.True(arm.ConnectServer().IsSuccess);
-        foreach (string message in new[] { "p(1,2);", "p(100,80,20);" })
-        {
-            Assert.True(arm.PublishMessage(new MqttApplicationMessage { Topic = topic, Payload = System.Text.Encoding.UTF8.GetBytes(message) }).IsSuccess);
-            WaitFor(() => mqtt.text == message);
-            Thread.Sleep(200);//the handler goes on after it sets text
-            Assert.Equal(message != "p(1,2);", input.isPosition);
-        }
-        Frames(1500);
-        AssertArmAt(-27 + 41.603, -14 + 44.204, 11.31);
+        void Publish(string message) => Assert.True(arm.PublishMessage(new MqttApplicationMessage { Topic = topic, Payload = System.Text.Encoding.UTF8.GetBytes(message) }).IsSuccess);
+        Publish("p(1,2);");
+        WaitFor(() => mqtt.text == "p(1,2);");
+        Thread.Sleep(200);//the handler goes on after it sets text
+        Assert.False(input.isPosition);
+
+        //a negative, decimal point twice before a frame, then once more before the arm has settled
+        Publish("p(-100,80,-20);");
+        Publish("p(-100,80,-20.0);");
+        Assert.True(SpinWait.SpinUntil(() => mqtt.text == "p(-100,80,-20.0);", 5000));
+        Thread.Sleep(200);
+        Assert.True(input.isPosition);
+        Frames(100);
+        Publish("p(-100.0,80,-20);");
+        WaitFor(() => mqtt.text == "p(-100.0,80,-20);");
+        Thread.Sleep(200);
+        Frames(250);
+        Assert.True(Base < 192, "turned back as if past 360 degrees: " + Base);
+        Frames(1250);
+        AssertArmAt(-27 + 41.603, -14 + 44.204, 191.31);
     }
 
     [Fact]

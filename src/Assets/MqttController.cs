@@ -44,7 +44,7 @@ public class MqttController : MonoBehaviour
     private void Update()
     {
         //若字符串匹配，在调用字符的下一帧0.5秒后才执行replacement代码块，使电机动作完成后旧坐标才被补给
-        if (i == 1)
+        if (i > 0)
         {
             script.Invoke("Second", 0.5f);//执行冲动InputControl的替换接口Second
             i--;
@@ -122,7 +122,7 @@ public class MqttController : MonoBehaviour
 
     /*字符匹配的程序，提取出X，Y，Z的值分别储存起来*/
     //常量（正则化的表达式）
-    string r = @"[0-9]+";//只要数字的表达式
+    string r = @"-?[0-9]+(\.[0-9]+)?";//只要数字的表达式
     public void tiquzifuchuan()//data匹配并输出结果至里面
     {
         //正则解析文本信息
