@@ -331,7 +331,6 @@ public class InputControl : MonoBehaviour
         {
             double angleSigma = Math.Acos((x - 107.58) / 113.93);
             double yMax = 113.96 * Math.Sin(angleSigma) + 58.425;
-            double angleTheta = Math.Acos(x / 75);
             double yMin = Math.Sqrt(75 * 75 - x * x);
             if (y >= yMin && y <= yMax) { inbounds = 1; }
         }
