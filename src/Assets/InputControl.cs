@@ -61,7 +61,7 @@ public class InputControl : MonoBehaviour
     double z;
 
     public MqttController mqtt_message;
-    Quaternion zz;
+    Quaternion base_rotation;
 
     int inbounds;//判断点是否在运动范围内，在范围内为1
 
@@ -91,7 +91,7 @@ public class InputControl : MonoBehaviour
     void FixedUpdate()
     {
         /*判断零点的操控情况*/
-        zz = my_BaseAngle.transform.rotation;
+        base_rotation = my_BaseAngle.transform.rotation;
         /*使电机弹簧恢复*/
         joint[0].spring = jointspring[0];
         joint[1].spring = jointspring[1];
@@ -290,7 +290,7 @@ public class InputControl : MonoBehaviour
         {
             x_temp_position = jointspring[0].targetPosition;
             y_temp_position = jointspring[1].targetPosition;
-            z_temp_position = zz;
+            z_temp_position = base_rotation;
         }
         Debug.Log(z_temp_position);
         Debug.Log(x_temp_position);
