@@ -35,7 +35,7 @@ public class MqttController : MonoBehaviour
     string p_z;
 
     string p_message;
-    int i = 0;
+    int pending_second = 0;
 
     bool hasCoordinates;//最近一次提取是否得到完整的坐标值
 
@@ -44,10 +44,10 @@ public class MqttController : MonoBehaviour
     private void Update()
     {
         //若字符串匹配，在调用字符的下一帧0.5秒后才执行replacement代码块，使电机动作完成后旧坐标才被补给
-        if (i > 0)
+        if (pending_second > 0)
         {
             script.Invoke("Second", 0.5f);//执行冲动InputControl的替换接口Second
-            i--;
+            pending_second--;
         }
     }
 
@@ -110,7 +110,7 @@ public class MqttController : MonoBehaviour
             //提取字符串后计时开始
             script.position_diaoyong();//调用接口中计算zuobiao的函数
             script.CalculateFromPosition();
-            i++;//对字符串匹配换计算后电机的动作情况设置延迟，让高一帧进行calculate
+            pending_second++;//对字符串匹配换计算后电机的动作情况设置延迟，让高一帧进行calculate
             if(script.isReset == true)
             {
                 script.isReset = false;
