@@ -61,8 +61,8 @@ public static class Program
     static void Click(Scene scene, string methodName)
     {
         var button = new MonoBehaviour[] { scene.inputControl, scene.mqttController, scene.exitHandler }
-            .Select(b => (b, method: b.GetType().GetMethod(methodName, Type.EmptyTypes)))
-            .FirstOrDefault(b => b.method != null && b.method.DeclaringType == b.b.GetType());
+            .Select(b => (behaviour: b, method: b.GetType().GetMethod(methodName, Type.EmptyTypes)))
+            .FirstOrDefault(b => b.method != null && b.method.DeclaringType == b.behaviour.GetType());
         if (button.method == null)
         {
             Console.WriteLine("no field or button named " + methodName);
@@ -70,7 +70,7 @@ public static class Program
         }
         try
         {
-            button.method.Invoke(button.b, null);
+            button.method.Invoke(button.behaviour, null);
         }
         catch (TargetInvocationException e)
         {
